@@ -11,6 +11,21 @@ using My = MELNEDOR.MyConvenience;
 namespace Sudoku
 {
     /// <summary>
+    /// Starts the game: makes the window, hands it to Game and runs it at 60 updates a second.
+    /// </summary>
+    static class Program
+    {
+        public static GameWindow window;
+
+        static void Main()
+        {
+            window = new GameWindow();
+            new Game(window);
+            window.Run(60);
+        }
+    }
+
+    /// <summary>
     /// Owns the window, sizes the window from the font, and sends updates, input and drawing to the
     /// board.
     /// </summary>
