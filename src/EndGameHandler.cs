@@ -288,6 +288,7 @@ namespace Sudoku
                     }
                 }
             }
+            board.font.PopOptions();
         }
 
         private static Vector2 Convert(Vec2 vec)

@@ -195,6 +195,7 @@ namespace Sudoku
                     SizeF size = font.Measure(text);
                     Rectangle rec = GetRec(tx, ty);
                     font.Print(text, new Vector2(rec.X + (rec.Width - size.Width) / 2f, rec.Y + (rec.Height - size.Height) / 2f));
+                    font.PopOptions();
                 }
             }
             QFont.End();

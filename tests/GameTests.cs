@@ -81,7 +81,12 @@ namespace Sudoku
         {
             GameBoard board = NewBoard();
             board.CreatePuzzle(true);
+            int depth = board.font.options.Count;
+            board.Draw();
             board.Update(0);
+            board.Draw();
+            // Each frame pops every font option that it pushes.
+            Assert.Equal(depth, board.font.options.Count);
             var digits = board.endGame.bodies.Where(b => b.GetUserData() is int).ToList();
             Vector2 mouse = new Vector2(Program.window.Mouse.X, Program.window.Mouse.Y) / EndGameHandler.SCALE;
             Vec2[] start = digits.Select(b => b.GetPosition()).ToArray();

@@ -1,6 +1,7 @@
 // Stand-in for the QuickFont library, which no package registry serves: only the members that the
 // game calls. StbTrueTypeSharp bakes the TTF file's printable ASCII glyphs into one GL texture,
 // and Print draws them as textured quads in the current GL transform.
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using OpenTK;
@@ -21,7 +22,7 @@ namespace QuickFont
         readonly StbTrueType.stbtt_bakedchar[] chars = new StbTrueType.stbtt_bakedchar[count];
         readonly float size, baseline;
         readonly int texture = GL.GenTexture();
-        QFontRenderOptions options = new QFontRenderOptions();
+        internal readonly Stack<QFontRenderOptions> options = new Stack<QFontRenderOptions>(new[] { new QFontRenderOptions() });
 
         /// <summary>Loads a TTF file; size is the line height in pixels.</summary>
         public unsafe QFont(string path, float size)
@@ -52,7 +53,12 @@ namespace QuickFont
 
         public void PushOptions(QFontRenderOptions options)
         {
-            this.options = options;
+            this.options.Push(options);
+        }
+
+        public void PopOptions()
+        {
+            options.Pop();
         }
 
         public static void Begin()
@@ -71,7 +77,7 @@ namespace QuickFont
         public void Print(string text, Vector2 position)
         {
             GL.BindTexture(TextureTarget.Texture2D, texture);
-            GL.Color4(options.Colour);
+            GL.Color4(options.Peek().Colour);
             GL.Begin(PrimitiveType.Quads);
             float x = position.X, y = position.Y + baseline;
             foreach (char c in text)
