@@ -86,7 +86,7 @@ namespace Sudoku
         {
             BodyDef wallBody = new BodyDef();
             // One static body at the board centre; the four wall boxes are offset from it.
-            wallBody.Position.Set((float)(board.gameRec.Left + board.gameRec.Width / 2f) / SCALE, (float)(board.gameRec.Top + board.gameRec.Height / 2f) / SCALE);
+            wallBody.Position.Set((board.gameRec.Left + board.gameRec.Width / 2f) / SCALE, (board.gameRec.Top + board.gameRec.Height / 2f) / SCALE);
             Body wallB = world.CreateBody(wallBody);
 
             PolygonDef wallP = new PolygonDef();
@@ -96,13 +96,13 @@ namespace Sudoku
 
             // Each wall is 20 pixels thick and sits just outside the board edge. The side walls
             // run 20 pixels past the top and bottom walls to close the corners.
-            wallP.SetAsBox((float)(board.gameRec.Width/2)/SCALE, (float)10/SCALE, new Vec2(0f,-((float)board.gameRec.Height/2f + 10f)/SCALE), 0f);
+            wallP.SetAsBox(board.gameRec.Width/2/SCALE, 10/SCALE, new Vec2(0f,-(board.gameRec.Height/2f + 10f)/SCALE), 0f);
             wallB.CreateFixture(wallP);
-            wallP.SetAsBox((float)(board.gameRec.Width / 2) / SCALE, (float)10 / SCALE, new Vec2(0f, ((float)board.gameRec.Height / 2f + 10f) / SCALE), 0f);
+            wallP.SetAsBox(board.gameRec.Width / 2 / SCALE, 10 / SCALE, new Vec2(0f, (board.gameRec.Height / 2f + 10f) / SCALE), 0f);
             wallB.CreateFixture(wallP);
-            wallP.SetAsBox((float)10 / SCALE, (float)(board.gameRec.Height/2 + 20) / SCALE, new Vec2(((float)board.gameRec.Width / 2f +10f) / SCALE, 0f), 0f);
+            wallP.SetAsBox(10 / SCALE, (board.gameRec.Height/2 + 20) / SCALE, new Vec2((board.gameRec.Width / 2f +10f) / SCALE, 0f), 0f);
             wallB.CreateFixture(wallP);
-            wallP.SetAsBox((float)10 / SCALE, (float)(board.gameRec.Height/2 + 20) / SCALE, new Vec2(-((float)board.gameRec.Width / 2f + 10f) / SCALE, 0f), 0f);
+            wallP.SetAsBox(10 / SCALE, (board.gameRec.Height/2 + 20) / SCALE, new Vec2(-(board.gameRec.Width / 2f + 10f) / SCALE, 0f), 0f);
             wallB.CreateFixture(wallP);
 
             bodies.Add(wallB);
@@ -132,7 +132,7 @@ namespace Sudoku
             {
                 for (int ty = 0; ty < GameBoard.HEIGHT; ty++)
                 {
-                    RectangleF rec = (RectangleF)board.GetRec(tx, ty);
+                    RectangleF rec = board.GetRec(tx, ty);
                     // Every third line takes the thicker stroke, which marks the 3x3 box borders.
                     float thickness = (tx + 1) % 3 == 0 ? GameBoard.lineThickness2 : GameBoard.lineThickness1;
                     // The last column has no line to its right; the frame stands there instead.

@@ -71,7 +71,7 @@ namespace Sudoku
                 (size + GameBoard.spacing) * GameBoard.HEIGHT + GameBoard.spacing));
 
             // The extra 100 pixels leave room below the board.
-            window.ClientSize = new Size((int)board.gameRec.Width + border*2, (int)board.gameRec.Height + border*2 + 100);
+            window.ClientSize = new Size(board.gameRec.Width + border*2, board.gameRec.Height + border*2 + 100);
         }
 
         void window_UpdateFrame(object sender, FrameEventArgs e)
@@ -104,7 +104,7 @@ namespace Sudoku
 
             // Top and bottom are swapped so Y grows downward, which matches window pixel and mouse
             // coordinates.
-            Matrix4 projection = Matrix4.CreateOrthographicOffCenter(0, (float)window.Width, (float)window.Height, 0, 0f, 1f);
+            Matrix4 projection = Matrix4.CreateOrthographicOffCenter(0, window.Width, window.Height, 0, 0f, 1f);
             GL.MatrixMode(MatrixMode.Projection);
             GL.LoadMatrix(ref projection);
             GL.Viewport(0, 0, window.ClientSize.Width, window.ClientSize.Height);
